@@ -1,0 +1,273 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+using System.Reflection;
+
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+
+
+namespace AppSettings
+{
+    /// <summary>
+    /// Saves settings objects to files with BinaryFormatter and loads them back. Both methods
+    /// report failure as false instead of throwing.
+    /// </summary>
+    public class FileStorage
+    {
+        public static bool Load(string fileName, ref object obj)
+        {
+            string path = fileName;
+            // When the folder is empty, the file name is used as given, so it resolves against the
+            // current directory.
+            string folder = AppPaths.s();
+            if (folder.Length != 0)
+            {
+                path = folder + @"\" + path;
+            }
+
+            // A missing file returns false and leaves obj unchanged, so the caller's defaults
+            // remain in place.
+            if (!File.Exists(path))
+            {
+                return false;
+            }
+
+            bool flag = true;
+            FileStream fileStream = null;
+            try
+            {
+                fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+                BinaryFormatter binaryFormatter = new BinaryFormatter();
+                // The binder limits which types the stored bytes may turn into. Any type it
+                // rejects makes Deserialize throw, and Load then returns false.
+                binaryFormatter.Binder = new StoredTypeBinder();
+                // If the stored object is not a WindowLayout, the cast on the next line throws and
+                // Load returns false. By then obj already holds the deserialized object, so
+                // callers should check the result before using obj.
+                obj = binaryFormatter.Deserialize(fileStream);
+                ((WindowLayout)obj).Reset();
+            }
+            catch (Exception)
+            {
+                flag = false;
+            }
+            finally
+            {
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                }
+            }
+            return flag;
+        }
+        public static bool Save(string fileName, object obj)
+        {
+            string path = fileName;
+            string folder = AppPaths.s();
+            if (folder.Length != 0)
+            {
+                path = folder + @"\" + path;
+            }
+
+            bool flag = true;
+            FileStream fileStream = null;
+            try
+            {
+                // FileMode.Create truncates an existing file, so each save replaces the earlier
+                // contents.
+                fileStream = new FileStream(path, FileMode.Create, FileAccess.Write);
+                BinaryFormatter binaryFormatter = new BinaryFormatter();
+                binaryFormatter.Serialize(fileStream, obj);
+            }
+            catch (Exception)
+            {
+                flag = false;
+            }
+            finally
+            {
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                }
+            }
+            return flag;
+        }
+
+        private sealed class StoredTypeBinder : SerializationBinder
+        {
+            /// <summary>
+            /// Accepts types from this assembly, plus Size and Point from System.Drawing, since
+            /// WindowLayout stores these. Everything else throws.
+            /// </summary>
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                string simpleName = new AssemblyName(assemblyName).Name;
+                Assembly own = typeof(FileStorage).Assembly;
+                if (simpleName == own.GetName().Name)
+                {
+                    // GetType returns null for a name this assembly does not define. The call then
+                    // falls through to the throw below.
+                    Type type = own.GetType(typeName);
+                    if (type != null)
+                    {
+                        return type;
+                    }
+                }
+                else if (simpleName == "System.Drawing")
+                {
+                    if (typeName == typeof(System.Drawing.Size).FullName)
+                    {
+                        return typeof(System.Drawing.Size);
+                    }
+                    if (typeName == typeof(System.Drawing.Point).FullName)
+                    {
+                        return typeof(System.Drawing.Point);
+                    }
+                }
+                // Also reached for an unknown type in this assembly or in System.Drawing, not only
+                // for other assemblies.
+                throw new SerializationException("Unexpected type in stored data: " + typeName);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Serialized with BinaryFormatter, so renaming or retyping fields affects loading of files
+    /// that are already saved.
+    /// </summary>
+    [Serializable]
+    public class WindowLayout
+    {
+        private System.Drawing.Size size = new System.Drawing.Size();
+        private System.Drawing.Point location = new System.Drawing.Point();
+
+        public void SaveLayout(System.Windows.Forms.Form form)
+        {
+            // Switches to Normal first so the stored size and position are the restored bounds,
+            // not the maximized or minimized ones. Update lets the form apply the change before it
+            // is read.
+            if (form.WindowState == System.Windows.Forms.FormWindowState.Maximized || form.WindowState == System.Windows.Forms.FormWindowState.Minimized)
+            {
+                form.WindowState = System.Windows.Forms.FormWindowState.Normal;
+                form.Update();
+            }
+            size = form.Size;
+            location = form.Location;
+        }
+        public void RestoreLayout(System.Windows.Forms.Form form)
+        {
+            form.Size = size;
+            form.Location = location;
+        }
+        /// <summary>
+        /// Called by FileStorage.Load on every object it loads, after deserialization. Subclasses
+        /// can override it to adjust state at that point.
+        /// </summary>
+        public virtual void Reset()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Every field here is written to the settings file, including Password as a plain string.
+    /// </summary>
+    [Serializable]
+    public class MailSettings : WindowLayout
+    {
+        private string userName = "";
+        private string password = "";
+        private IMailAuthenticator authenticator;
+        private string fromAddress = "";
+        private MailOptions options;
+        private int timeout = 64;
+        private bool isEnabled;
+        private bool isVerbose;
+        private string host = "smtp.gmail.com";
+        private string sender = "";
+        private bool useSsl;
+        private int port = 465;
+        private string recipient = "";
+        private bool verifyCertificate = true;
+        private string subject = "";
+
+        public string UserName
+        {
+            get { return userName; }
+            set { userName = value; }
+        }
+        public string Password
+        {
+            get { return password; }
+            set { password = value; }
+        }
+        public IMailAuthenticator Authenticator
+        {
+            get { return authenticator; }
+            set { authenticator = value; }
+        }
+        public string FromAddress
+        {
+            get { return fromAddress; }
+            set { fromAddress = value; }
+        }
+        public MailOptions Options
+        {
+            get { return options; }
+            set { options = value; }
+        }
+        public int Timeout
+        {
+            get { return timeout; }
+            set { timeout = value; }
+        }
+        public bool IsEnabled
+        {
+            get { return isEnabled; }
+            set { isEnabled = value; }
+        }
+        public bool IsVerbose
+        {
+            get { return isVerbose; }
+            set { isVerbose = value; }
+        }
+        public bool UseSsl
+        {
+            get { return useSsl; }
+            set { useSsl = value; }
+        }
+        public string Host
+        {
+            get { return host; }
+            set { host = value; }
+        }
+        public string Sender
+        {
+            get { return sender; }
+            set { sender = value; }
+        }
+        public int Port
+        {
+            get { return port; }
+            set { port = value; }
+        }
+        public bool VerifyCertificate
+        {
+            get { return verifyCertificate; }
+            set { verifyCertificate = value; }
+        }
+        public string Recipient
+        {
+            get { return recipient; }
+            set { recipient = value; }
+        }
+        public string Subject
+        {
+            get { return subject; }
+            set { subject = value; }
+        }
+        public override void Reset()
+        {
+        }
+    }
+}
