@@ -43,10 +43,10 @@ namespace AppSettings
                 // rejects makes Deserialize throw, and Load then returns false.
                 binaryFormatter.Binder = new StoredTypeBinder();
                 // If the stored object is not a WindowLayout, the cast on the next line throws and
-                // Load returns false. By then obj already holds the deserialized object, so
-                // callers should check the result before using obj.
-                obj = binaryFormatter.Deserialize(fileStream);
-                ((WindowLayout)obj).Reset();
+                // Load returns false. obj is assigned only after that, so it stays as given.
+                object loaded = binaryFormatter.Deserialize(fileStream);
+                ((WindowLayout)loaded).Reset();
+                obj = loaded;
             }
             catch (Exception)
             {

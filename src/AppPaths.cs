@@ -1,0 +1,17 @@
+using System;
+
+namespace AppSettings
+{
+    /// <summary>
+    /// Where FileStorage keeps its files.
+    /// </summary>
+    public static class AppPaths
+    {
+        // The running program's own folder: AppDomain's base directory, which is neither a
+        // test runner's folder nor a shadow copy, as Application.StartupPath may be.
+        public static string s()
+        {
+            return AppDomain.CurrentDomain.BaseDirectory;
+        }
+    }
+}
