@@ -2,6 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -170,7 +172,8 @@ namespace AppSettings
     }
 
     /// <summary>
-    /// Every field here is written to the settings file, including Password as a plain string.
+    /// Every field here is written to the settings file. Password is stored encrypted for the
+    /// current Windows user (DPAPI), not as plain text.
     /// </summary>
     [Serializable]
     public class MailSettings : WindowLayout
@@ -198,8 +201,20 @@ namespace AppSettings
         }
         public string Password
         {
-            get { return password; }
-            set { password = value; }
+            get
+            {
+                try
+                {
+                    return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password), null, DataProtectionScope.CurrentUser));
+                }
+                catch (Exception)
+                {
+                    // A value that does not decrypt, such as a plain password in a file saved
+                    // before encryption, is returned as stored.
+                    return password;
+                }
+            }
+            set { password = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser)); }
         }
         public IMailAuthenticator Authenticator
         {

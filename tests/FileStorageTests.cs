@@ -107,6 +107,8 @@ namespace AppSettings.Tests
             }
 
             Assert.True(FileStorage.Save("mail.dat", settings));
+            // The password is not in the file as plain text.
+            Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(AppPaths.s(), "mail.dat")));
             object obj = new MailSettings();
             Assert.True(FileStorage.Load("mail.dat", ref obj));
             MailSettings loaded = (MailSettings)obj;
