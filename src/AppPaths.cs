@@ -9,7 +9,7 @@ namespace AppSettings
     {
         // The running program's own folder: AppDomain's base directory, which is neither a
         // test runner's folder nor a shadow copy, as Application.StartupPath may be.
-        public static string s()
+        public static string StorageFolder()
         {
             return AppDomain.CurrentDomain.BaseDirectory;
         }

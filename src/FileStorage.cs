@@ -22,7 +22,7 @@ namespace AppSettings
             string path = fileName;
             // When the folder is empty, the file name is used as given, so it resolves against the
             // current directory.
-            string folder = AppPaths.s();
+            string folder = AppPaths.StorageFolder();
             if (folder.Length != 0)
             {
                 path = folder + @"\" + path;
@@ -66,7 +66,7 @@ namespace AppSettings
         public static bool Save(string fileName, object obj)
         {
             string path = fileName;
-            string folder = AppPaths.s();
+            string folder = AppPaths.StorageFolder();
             if (folder.Length != 0)
             {
                 path = folder + @"\" + path;

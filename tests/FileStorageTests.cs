@@ -22,7 +22,7 @@ namespace AppSettings.Tests
             MailSettings first = new MailSettings();
             first.Subject = "first";
             Assert.True(FileStorage.Save("save.dat", first));
-            Assert.True(File.Exists(Path.Combine(AppPaths.s(), "save.dat")));
+            Assert.True(File.Exists(Path.Combine(AppPaths.StorageFolder(), "save.dat")));
 
             MailSettings second = new MailSettings();
             second.Subject = "second";
@@ -108,7 +108,7 @@ namespace AppSettings.Tests
 
             Assert.True(FileStorage.Save("mail.dat", settings));
             // The password is not in the file as plain text.
-            Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(AppPaths.s(), "mail.dat")));
+            Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(AppPaths.StorageFolder(), "mail.dat")));
             object obj = new MailSettings();
             Assert.True(FileStorage.Load("mail.dat", ref obj));
             MailSettings loaded = (MailSettings)obj;
