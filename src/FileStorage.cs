@@ -35,7 +35,7 @@ namespace AppSettings
                 return false;
             }
 
-            bool flag = true;
+            bool succeeded = true;
             FileStream fileStream = null;
             try
             {
@@ -52,7 +52,7 @@ namespace AppSettings
             }
             catch (Exception)
             {
-                flag = false;
+                succeeded = false;
             }
             finally
             {
@@ -61,7 +61,7 @@ namespace AppSettings
                     fileStream.Close();
                 }
             }
-            return flag;
+            return succeeded;
         }
         public static bool Save(string fileName, object obj)
         {
@@ -72,7 +72,7 @@ namespace AppSettings
                 path = folder + @"\" + path;
             }
 
-            bool flag = true;
+            bool succeeded = true;
             FileStream fileStream = null;
             try
             {
@@ -84,7 +84,7 @@ namespace AppSettings
             }
             catch (Exception)
             {
-                flag = false;
+                succeeded = false;
             }
             finally
             {
@@ -93,7 +93,7 @@ namespace AppSettings
                     fileStream.Close();
                 }
             }
-            return flag;
+            return succeeded;
         }
 
         private sealed class StoredTypeBinder : SerializationBinder
