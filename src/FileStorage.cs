@@ -144,20 +144,20 @@ namespace AppSettings
         private System.Drawing.Size size = new System.Drawing.Size();
         private System.Drawing.Point location = new System.Drawing.Point();
 
-        public void SaveLayout(System.Windows.Forms.Form form)
+        public void SaveLayout(Form form)
         {
             // Switches to Normal first so the stored size and position are the restored bounds,
             // not the maximized or minimized ones. Update lets the form apply the change before it
             // is read.
-            if (form.WindowState == System.Windows.Forms.FormWindowState.Maximized || form.WindowState == System.Windows.Forms.FormWindowState.Minimized)
+            if (form.WindowState == FormWindowState.Maximized || form.WindowState == FormWindowState.Minimized)
             {
-                form.WindowState = System.Windows.Forms.FormWindowState.Normal;
+                form.WindowState = FormWindowState.Normal;
                 form.Update();
             }
             size = form.Size;
             location = form.Location;
         }
-        public void RestoreLayout(System.Windows.Forms.Form form)
+        public void RestoreLayout(Form form)
         {
             form.Size = size;
             form.Location = location;
